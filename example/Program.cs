@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+
+var scene = new Scene();
+var loader = scene.Local.Loader;
+Scene.Frames(1);
+Scene.Enter(loader, scene.Pod);
+Scene.Enter(loader, scene.MakeFillBall(30));
+Print("pod near, fill ball in", $"lid {loader.animator.GetBool("LidOpen")}, counter {loader.ballsCount.text}");
+loader.gameObject.SendMessage("OnTriggerExit", scene.Pod);
+Scene.Frames(1);
+Print("pod gone, a frame later", $"lid {loader.animator.GetBool("LidOpen")}");
+var ball = Scene.Shoot(scene.Local.Marker);
+Print("shot", $"ball at {ball.transform.position} flying {ball.Rigidbody.velocity}, counter {loader.ballsCount.text}");
+Scene.Collide(ball, scene.Wall, new Vector3(0, 1, 5));
+var mark = scene.Wall.GetComponentsInChildren<Renderer>()[0];
+Print("splat on the wall", $"ball at {ball.transform.position}, paint mark {Scene.ColorOf(mark)} at {mark.transform.position}");
+Scene.Frames(51);
+Print("a second later", $"ball gone {ball == null}");
+Scene.Collide(Scene.Shoot(scene.Local.Marker), scene.Bot.Player, Vector3.up);
+Print("the player hits the bot", $"player hears {Scene.Sound(scene.Local.Player)}");
+scene.Bot.Loader.Fill();
+Scene.Collide(Scene.Shoot(scene.Bot.Marker), scene.Local.Player, Vector3.up);
+Print("the bot hits the player", $"player hit {scene.Local.Player.IsHit}, hears {Scene.Sound(scene.Local.Player)}");
+loader.LidState();
+loader.transform.up = new Vector3(0, -1, 0);
+Scene.Frames(1);
+Print("lid open, loader upside down", $"counter {loader.ballsCount.text}, sound {Scene.Sound(loader)}");
+
+static void Print(string step, string state) => Console.WriteLine($"== {step}: {state}");

@@ -1,0 +1,4 @@
+public interface IShakeable
+{
+    int CurrentAmount { get; }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SkinItem : ScriptableObject
+{
+    public string AssetID => _assetID;
+
+    [SerializeField] private string _assetID;
+}

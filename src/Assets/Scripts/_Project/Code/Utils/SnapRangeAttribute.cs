@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SnapRangeAttribute : PropertyAttribute
+{
+    public SnapRangeAttribute(float min, float max, float step)
+    {
+    }
+}
