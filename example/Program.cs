@@ -23,7 +23,7 @@ scene.Bot.Loader.Fill();
 Scene.Collide(Scene.Shoot(scene.Bot.Marker), scene.Local.Player, Vector3.up);
 Print("the bot hits the player", $"player hit {scene.Local.Player.IsHit}, hears {Scene.Sound(scene.Local.Player)}");
 loader.LidState();
-loader.transform.up = new Vector3(0, -1, 0);
+loader.transform.up = new(0, -1, 0);
 Scene.Frames(1);
 Print("lid open, loader upside down", $"counter {loader.ballsCount.text}, sound {Scene.Sound(loader)}");
 

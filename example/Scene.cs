@@ -9,9 +9,9 @@ public record Rig(Player Player, Paintball_Marker Marker, Paintball_Barrel Barre
 
 public class Scene
 {
-    public readonly ColorSkinItem DefaultPaint = Skin("paint_default", new Color(1, 1, 1));
-    public readonly ColorSkinItem Shell = Skin("shell_red", new Color(1, 0, 0));
-    public readonly ColorSkinItem Paint = Skin("paint_blue", new Color(0, 0, 1));
+    public readonly ColorSkinItem DefaultPaint = Skin("paint_default", new(1, 1, 1));
+    public readonly ColorSkinItem Shell = Skin("shell_red", new(1, 0, 0));
+    public readonly ColorSkinItem Paint = Skin("paint_blue", new(0, 0, 1));
     public readonly Paintball Prefab;
     public readonly Collider Wall;
     public readonly Collider Pod;

@@ -124,7 +124,7 @@ public class Component : Object
 public class Transform : Component
 {
     public Vector3 position;
-    public Vector3 forward = new Vector3(0, 0, 1);
+    public Vector3 forward = new(0, 0, 1);
     public Vector3 up = Vector3.up;
     public Vector3 localScale = Vector3.one;
     internal Transform parent;
@@ -369,8 +369,8 @@ public struct Vector3
 
     public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
 
-    public static Vector3 up => new Vector3(0, 1, 0);
-    public static Vector3 one => new Vector3(1, 1, 1);
+    public static Vector3 up => new(0, 1, 0);
+    public static Vector3 one => new(1, 1, 1);
     public float magnitude => (float)Math.Sqrt(Dot(this, this));
 
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
@@ -379,9 +379,9 @@ public struct Vector3
 
     public static float Angle(Vector3 a, Vector3 b) => Mathf.Acos(Math.Clamp(Dot(a, b) / (a.magnitude * b.magnitude), -1f, 1f)) * Mathf.Rad2Deg;
 
-    public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => a + b * -1f;
-    public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
 
     public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
 }

@@ -7,7 +7,7 @@ using Xunit;
 
 public class JobTests : Scene
 {
-    private static readonly Vector3 Point = new Vector3(0, 1, 5);
+    private static readonly Vector3 Point = new(0, 1, 5);
 
     public JobTests() => Frames(1);
 
@@ -74,14 +74,16 @@ public class JobTests : Scene
     public void J5_HitAPlayerOnline()
     {
         Online(true);
+        var far = new Vector3(0, 1, 30);
         Set(Prefab, ("bounceChance", 100));
-        ShootAt(Local, Bot.Player, new Vector3(0, 1, 30));
+        ShootAt(Local, Bot.Player, far);
         Assert.False(Bot.Player.IsHit);
+        Set(Prefab, ("bounceChance", 0));
         var log = new StringWriter();
         Console.SetOut(log);
-        ShootAt(Local, Bot.Player);
+        ShootAt(Local, Bot.Player, far);
         Assert.True(Bot.Player.IsHit);
-        Assert.Contains("Player 0 hit player 1; Shoot pos: (0.00, 1.00, 0.50); Hit pos: (0.00, 1.00, 5.00); Rtt: 20", log.ToString());
+        Assert.Contains("Player 0 hit player 1; Shoot pos: (0.00, 1.00, 0.50); Hit pos: (0.00, 1.00, 30.00); Rtt: 20", log.ToString());
     }
 
     [Fact]
@@ -160,7 +162,7 @@ public class JobTests : Scene
         Loader.OpenLid(false);
         Frames(1);
         Assert.Equal(45, Loader.CurrentAmount);
-        Loader.transform.up = new Vector3(0, -1, 0);
+        Loader.transform.up = new(0, -1, 0);
         Frames(1);
         Assert.Equal((0, 4, "drain"), (Loader.CurrentAmount, Burst(), Sound(Loader)));
         Online(true);
@@ -217,7 +219,7 @@ public class JobTests : Scene
 
     private void Shake()
     {
-        Local.Marker.Interactable.velocity = new Vector3(5, 0, 0);
+        Local.Marker.Interactable.velocity = new(5, 0, 0);
         Frames(1);
     }
 
