@@ -42,7 +42,7 @@ public class Scene
                 ("_surfaceSplash", Make<ParticleSystem>("SurfaceSplash", ball)))));
 
         var stats = Set(ScriptableObject.CreateInstance<MarkerStats>(), ("_loaderCapacity", 100), ("_shotSpeed", 50f));
-        Local = MakeRig("Player", 0, new Vector3(0, 0, 0), stats, walls);
+        Local = MakeRig("Player", 0, new(), stats, walls);
         Bot = MakeRig("Bot", 1, new Vector3(0, 0, 10), stats, walls);
     }
 

@@ -17,6 +17,7 @@ public class JobTests : Scene
     [Fact]
     public void J1_ShootAPaintball()
     {
+        Assert.Null(Shoot(Local.Marker));
         Loader.Fill();
         var ball = Shoot(Local.Marker);
         Assert.Equal((Local.Barrel.Muzzle.position, new Vector3(0, 0, 50), 99), (ball.transform.position, ball.Rigidbody.velocity, Loader.CurrentAmount));
@@ -139,6 +140,7 @@ public class JobTests : Scene
         Online(false);
         Enter(Loader, MakeFillBall(10, Shell, Paint));
         Assert.Equal((100, Shell, Paint), (Loader.CurrentAmount, Loader.NetworkShellSkin, Loader.NetworkPaintSkin));
+        Assert.Equal(Paint.Color, Shoot(Local.Marker).PaintColor);
     }
 
     [Fact]
