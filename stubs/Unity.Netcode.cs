@@ -80,9 +80,9 @@ public class NetworkVariable<T>
     }
 }
 
-public enum NetworkVariableReadPermission { Everyone, Owner }
+public enum NetworkVariableReadPermission { Everyone }
 
-public enum NetworkVariableWritePermission { Server, Owner }
+public enum NetworkVariableWritePermission { Owner }
 
 public class ServerRpcAttribute : Attribute
 {

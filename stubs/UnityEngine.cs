@@ -102,7 +102,7 @@ public class GameObject : Object
 
     public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
 
-    public void SendMessage(string methodName, object value) =>
+    public void SendMessage(string methodName, params object[] value) =>
         components.OfType<MonoBehaviour>().ToList().ForEach(b => b.Send(methodName, value));
 }
 

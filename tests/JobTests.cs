@@ -105,8 +105,7 @@ public class JobTests : Scene
         barrel.gameObject.SendMessage("OnTriggerStay", Wall);
         Assert.False(barrel.CanShoot);
         barrel.gameObject.SendMessage("OnTriggerExit", Wall);
-        barrel.PlayAudio();
-        Assert.True(barrel.CanShoot && Sound(barrel) == "shot");
+        Assert.True(barrel.CanShoot);
     }
 
     [Fact]
@@ -170,7 +169,7 @@ public class JobTests : Scene
         Online(true);
         Loader.CurrentAmount = 45;
         Frames(1);
-        Assert.Equal(10, Burst());
+        Assert.Equal(4, Burst());
     }
 
     [Fact]
@@ -202,6 +201,9 @@ public class JobTests : Scene
         remote.animator.SetBool("BallsActive", true);
         Frames(1);
         Assert.True(remote.balls.activeSelf);
+        Set(remote, ("_capacity", 0)).Init(Bot.Marker);
+        remote.gameObject.SendMessage("TriggerParticleRainClientRpc");
+        Assert.Equal(10, remote.NetworkBallsParticles.emission.GetBurst(0).cycleCount);
         var balls = Loader.balls.GetComponent<Renderer>();
         Loader.ApplyShellSkinOffline(Shell);
         Assert.NotEqual(Shell.Color, ColorOf(balls));

@@ -24,6 +24,11 @@ public class PlayerNetwork : NetworkBehaviour
     [ServerRpc]
     private void ProcessHitServerRpc(ulong shooterId, ulong targetId, ulong rtt, Vector3 shootPos, Vector3 hitPos)
     {
+        if (shooterId != OwnerClientId)
+        {
+            return;
+        }
+
         if (!NetworkManager.Singleton.ConnectedClients.TryGetValue(targetId, out var target))
         {
             Logger.Log($"{_logStart} Target {targetId} is not connected");

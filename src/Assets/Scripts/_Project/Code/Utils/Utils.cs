@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using Unity.Netcode;
 using UnityEngine;
 
 public static class Utils
 {
-    private static readonly Dictionary<float, WaitForSeconds> _waits = new Dictionary<float, WaitForSeconds>();
     private static UtilsRunner _runner;
 
     public static bool IsOnline => NetworkManager.Singleton != null && NetworkManager.Singleton.IsListening;
@@ -23,11 +21,7 @@ public static class Utils
 
     public static WaitForSeconds WaitForSeconds(float seconds)
     {
-        if (!_waits.TryGetValue(seconds, out var wait))
-        {
-            _waits[seconds] = wait = new WaitForSeconds(seconds);
-        }
-        return wait;
+        return new WaitForSeconds(seconds);
     }
 
     public static void W1(Action action)

@@ -80,13 +80,13 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
 
     public void Init(Paintball_Marker marker)
     {
+        _capacity = marker.Stats.LoaderCapacity;
         if (!LocalPlayerLoader)
         {
             return;
         }
 
         _marker = marker;
-        _capacity = marker.Stats.LoaderCapacity;
         if (Utils.IsOffline)
         {
             requiredBallsParticles = ballsParticles;
@@ -355,7 +355,10 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
     [ClientRpc]
     private void TriggerParticleRainClientRpc()
     {
-        ParticleRain(false);
+        if (!IsOwner)
+        {
+            ParticleRain(false);
+        }
     }
 
     public override void OnNetworkSpawn()
