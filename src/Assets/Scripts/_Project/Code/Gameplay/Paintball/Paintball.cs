@@ -97,8 +97,7 @@ public class Paintball : MonoBehaviour
         if (rb.velocity.magnitude > 3)
         {
             _renderer.transform.forward = rb.velocity;
-            var curScale = new Vector3(1, 1, rb.velocity.magnitude * stretchScale);
-            _renderer.transform.localScale = curScale;
+            _renderer.transform.localScale = new Vector3(1, 1, rb.velocity.magnitude * stretchScale);
         }
         else
         {
@@ -154,12 +153,10 @@ public class Paintball : MonoBehaviour
                         {
                             if (Utils.IsOnline)
                             {
-                                var hitInfo = collision.collider;
-                             
                                 ulong curRtt = Unity.Netcode.NetworkManager.Singleton.NetworkConfig.NetworkTransport.GetCurrentRtt(Unity.Netcode.NetworkManager.ServerClientId);
                                 curRtt = curRtt / 2;
 
-                                Logger.Log($"{_logStart} Hit player {_playerParent.OwnerClientId}; Hitbox name: {hitInfo.gameObject.name}; Hit pos: {hitPos}; Rtt: {curRtt}");
+                                Logger.Log($"{_logStart} Hit player {_playerParent.OwnerClientId}; Hitbox name: {collision.collider.gameObject.name}; Hit pos: {hitPos}; Rtt: {curRtt}");
                                 Logger.Log($"{_logStart} Calling ProcessHit!");
                                 _owner.Network.ProcessHit(_owner.OwnerClientId, _playerParent.OwnerClientId, curRtt, _shootPos, hitPos);
                             }
