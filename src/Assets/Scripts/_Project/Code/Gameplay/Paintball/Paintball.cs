@@ -109,10 +109,10 @@ public class Paintball : MonoBehaviour
     {
         if (isShot)
         {
-            var cos = Vector3.Angle(rb.velocity, collision.contacts[0].normal) / 90f;
-            cos = _hitAngleResponceCurve.Evaluate(cos);
+            var hitAngle = Vector3.Angle(rb.velocity, collision.contacts[0].normal) / 90f;
+            hitAngle = _hitAngleResponceCurve.Evaluate(hitAngle);
 
-            var rebound = UnityEngine.Random.Range(1, 101) <= reboundChance * cos;
+            var rebound = UnityEngine.Random.Range(1, 101) <= reboundChance * hitAngle;
 
             if (collision.gameObject.TryGetComponent(out Paintball ball))
             {
@@ -141,13 +141,13 @@ public class Paintball : MonoBehaviour
 
                 if (!bounced)
                 {
-                    var _playerParent = collision.transform.root.GetComponent<Player>();
-                    if (_playerParent == null || Utils.IsOffline)
+                    var playerParent = collision.transform.root.GetComponent<Player>();
+                    if (playerParent == null || Utils.IsOffline)
                     {
                         PlayerShot?.Invoke(hitPos);
                     }
 
-                    if (_playerParent != null)
+                    if (playerParent != null)
                     {
                         if (_localPlayerBall)
                         {
@@ -156,14 +156,14 @@ public class Paintball : MonoBehaviour
                                 ulong curRtt = Unity.Netcode.NetworkManager.Singleton.NetworkConfig.NetworkTransport.GetCurrentRtt(Unity.Netcode.NetworkManager.ServerClientId);
                                 curRtt = curRtt / 2;
 
-                                Logger.Log($"{_logStart} Hit player {_playerParent.OwnerClientId}; Hitbox name: {collision.collider.gameObject.name}; Hit pos: {hitPos}; Rtt: {curRtt}");
+                                Logger.Log($"{_logStart} Hit player {playerParent.OwnerClientId}; Hitbox name: {collision.collider.gameObject.name}; Hit pos: {hitPos}; Rtt: {curRtt}");
                                 Logger.Log($"{_logStart} Calling ProcessHit!");
-                                _owner.Network.ProcessHit(_owner.OwnerClientId, _playerParent.OwnerClientId, curRtt, _shootPos, hitPos);
+                                _owner.Network.ProcessHit(_owner.OwnerClientId, playerParent.OwnerClientId, curRtt, _shootPos, hitPos);
                             }
                         }
                         else if (Utils.IsOffline)
                         {
-                            _playerParent.HandleLocalHit(_shootPos, hitPos, true);
+                            playerParent.HandleLocalHit(_shootPos, hitPos, true);
                         }
                     }
                 }
