@@ -255,8 +255,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
         {
             return;
         }
-        bool active = CurrentAmount > 5;
-        UpdateBallsState(active);
+        UpdateBallsState(CurrentAmount > 5);
         if (ballsCount.gameObject.activeInHierarchy)
         {
             ballsCount.text = CurrentAmount.ToString();
@@ -439,7 +438,6 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
     }
 
     public void LidState()
-
     {
         LidOpenValue = !LidOpenValue;
         animator.SetBool("LidOpen", LidOpenValue);
