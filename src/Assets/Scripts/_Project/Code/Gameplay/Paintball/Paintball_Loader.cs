@@ -262,7 +262,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
         }
     }
 
-    private bool CheckView()
+    private bool IsTurnedOver()
     {
         Vector3 from = transform.up;
         Vector3 to = Vector3.up;
@@ -293,7 +293,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
 
     void FixedUpdate()
     {
-        if (CurrentAmount > 0 && LidOpenValue && CheckView())
+        if (CurrentAmount > 0 && LidOpenValue && IsTurnedOver())
         {
             ParticleRain(true);
             if (Utils.IsOnline && this.IsOwner)
