@@ -24,7 +24,7 @@ public static class Utils
         return new WaitForSeconds(seconds);
     }
 
-    public static void W1(Action action)
+    public static void WaitFrameAndPerform(Action action)
     {
         Runner().StartCoroutine(Perform(null, action));
     }

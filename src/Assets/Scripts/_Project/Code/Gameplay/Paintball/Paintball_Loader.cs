@@ -244,7 +244,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
             _closePods.Remove(pod);
             if (LidOpenValue)
             {
-                Utils.W1(() => { if (LidOpenValue && _closePods.Count == 0) CloseLid(true); });
+                Utils.WaitFrameAndPerform(() => { if (LidOpenValue && _closePods.Count == 0) CloseLid(true); });
             }
         }
     }
